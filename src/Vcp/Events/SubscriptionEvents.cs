@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace ElraVio.Vcp.Events
+{
+    /// <summary>
+    /// Represents an instance of the SubscriptionInactiveEvent class
+    /// </summary>
+    public class SubscriptionInactiveEvent : PubSubEvent { }
+}
