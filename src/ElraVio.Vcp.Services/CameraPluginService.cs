@@ -34,7 +34,7 @@ namespace ElraVio.Vcp.Services
             {
                 switch (type)
                 {
-                    case DeviceType.WebCameras :
+                    case DeviceType.WebCams :
                         RemoteFaceNativeMethods.remoteFace_GetAvailableWebCams(buffer, nameBuffer.Length);
                         break;
                     case DeviceType.Microphones :

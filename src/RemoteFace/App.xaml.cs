@@ -5,6 +5,8 @@ using System.Windows;
 using ElraVio.Vcp.Services;
 using ElraVio.Vcp.Utils;
 using ElraVio.Vcp.Views;
+using ElraVio.Vcp.Views.Dialogs;
+using ElraVio.Vcp.Views.Elements;
 using log4net.Config;
 using Prism.Ioc;
 using Prism.Unity;
@@ -62,6 +64,46 @@ namespace ElraVio.Vcp
                 return;
             }
             base.OnStartup(e);
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<ILoggerService, LoggerService>();
+            containerRegistry.RegisterSingleton<IAppConfigService, AppConfigService>();
+            containerRegistry.RegisterSingleton<IFileSystemService, FileSystemService>();
+            containerRegistry.RegisterSingleton<INetworkService, NetworkService>();
+            containerRegistry.RegisterSingleton<IAnalyticsService, AnalyticsService>();
+            containerRegistry.RegisterSingleton<IUpdatingService, UpdatingService>();
+            containerRegistry.RegisterSingleton<IApplicationAppearanceService, ApplicationAppearanceService>();
+            containerRegistry.RegisterSingleton<IApplicationRunningModeService, ApplicationRunningModeService>();
+            containerRegistry.RegisterSingleton<ICameraPluginService, CameraPluginService>();
+            containerRegistry.RegisterSingleton<ICaptureService, CaptureService>();
+            containerRegistry.RegisterSingleton<IAvatarService, AvatarService>();
+            containerRegistry.RegisterSingleton<IBackgroundService, BackgroundService>();
+            containerRegistry.RegisterSingleton<ISettingsService, SettingsService>();
+            // one IpcService, whether asked for by its interface or, in silent mode, by its class
+            containerRegistry.RegisterSingleton<IpcService>();
+            containerRegistry.Register<IIpcService, IpcService>();
+
+            containerRegistry.RegisterForNavigation<SignInView>();
+            containerRegistry.RegisterForNavigation<SignInIdleView>();
+            containerRegistry.RegisterForNavigation<GuideView>();
+            containerRegistry.RegisterForNavigation<RecommendationsView>();
+            containerRegistry.RegisterForNavigation<StartScreenView>();
+            containerRegistry.RegisterForNavigation<TakeImageView>();
+            containerRegistry.RegisterForNavigation<ConfirmImageView>();
+            containerRegistry.RegisterForNavigation<QrCodeImageProviderView>();
+            containerRegistry.RegisterForNavigation<DragAndDropImageView>();
+            containerRegistry.RegisterForNavigation<AvatarGenerationIdleView>();
+            containerRegistry.RegisterForNavigation<AvatarCompleteView>();
+            containerRegistry.RegisterForNavigation<PluginManagementView>();
+            containerRegistry.RegisterForNavigation<SettingsView>();
+
+            containerRegistry.RegisterDialog<NotificationDialog>();
+            containerRegistry.RegisterDialog<OptionSelectionDialog>();
+            containerRegistry.RegisterDialog<SettingsDialog>();
+            containerRegistry.RegisterDialog<SubWindowDialog>();
+            containerRegistry.RegisterDialog<UpdateProgressDialog>();
         }
 
         protected override Window CreateShell()

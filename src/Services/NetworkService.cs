@@ -109,7 +109,7 @@ namespace ElraVio.Vcp.Services
         }
 
 
-        private string _baseAdress = "https://api.vcam-service.example";
+        private string _baseAdress = Properties.Settings.Default.ServerAddress;
        
 
         private string _subscriptionEndpoint = "/subscription/";

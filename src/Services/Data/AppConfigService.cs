@@ -1,4 +1,3 @@
-using ElraVio.Vcp.Helpers;
 using ElraVio.Vcp.NativeMethods;
 using ElraVio.Vcp.Properties;
 using ElraVio.Vcp.Utils;
@@ -16,48 +15,48 @@ namespace ElraVio.Vcp.Services
             get => Properties.Settings.Default.LastAvatarChosen;
             set
             {
-                Settings.Default.LastAvatarChosen = value;
-                Settings.Default.Save();
+                Properties.Settings.Default.LastAvatarChosen = value;
+                Properties.Settings.Default.Save();
             }
         }
 
         public string ClientId
         {
-            get => Settings.Default.ClientId;
+            get => Properties.Settings.Default.ClientId;
             set
             {
-                Settings.Default.ClientId = value;
-                Settings.Default.Save();
+                Properties.Settings.Default.ClientId = value;
+                Properties.Settings.Default.Save();
             }
         }
         public string AccessToken
         {
-            get => Settings.Default.AccessToken.Decode();
+            get => Properties.Settings.Default.AccessToken.Decode();
             set
             {
-                Settings.Default.AccessToken = value.Encode();
-                Settings.Default.Save();
+                Properties.Settings.Default.AccessToken = value.Encode();
+                Properties.Settings.Default.Save();
             }
         }
 
         public string Login
         {
-            get => Settings.Default.Email.Decode();
+            get => Properties.Settings.Default.Email.Decode();
             set
             {
-                Settings.Default.Email = value.Encode();
-                Settings.Default.Save();
+                Properties.Settings.Default.Email = value.Encode();
+                Properties.Settings.Default.Save();
             }
         }
 
 
         public string RefreshToken
         {
-            get => Settings.Default.RefreshToken.Decode();
+            get => Properties.Settings.Default.RefreshToken.Decode();
             set
             {
-                Settings.Default.RefreshToken = value.Encode();
-                Settings.Default.Save();
+                Properties.Settings.Default.RefreshToken = value.Encode();
+                Properties.Settings.Default.Save();
             }
         }
 
@@ -94,11 +93,11 @@ namespace ElraVio.Vcp.Services
         {
             _logger = logger;
             _logger.Logger.Info("Creating AppConfigService...");
-            if (Settings.Default.UpgradeRequired)
+            if (Properties.Settings.Default.UpgradeRequired)
             {
-                Settings.Default.Upgrade();
-                Settings.Default.UpgradeRequired = false;
-                Settings.Default.Save();
+                Properties.Settings.Default.Upgrade();
+                Properties.Settings.Default.UpgradeRequired = false;
+                Properties.Settings.Default.Save();
             }
             _logger.Logger.Info("AppConfigService created");
         }   

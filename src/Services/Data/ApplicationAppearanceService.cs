@@ -3,7 +3,6 @@ using System;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Forms;
-using ElraVio.Vcp.Helpers;
 using ElraVio.Vcp.Properties;
 using Prism.Events;
 using ElraVio.Vcp.ViewModels.Dialogs;
@@ -53,7 +52,7 @@ namespace ElraVio.Vcp.Services
             _ea.GetEvent<SignedOutEvent>().Subscribe(SignedOut, ThreadOption.UIThread);
             _dialogService = dialogService;
             pipeEventsListener = new PipeEventsListener(
-                "remoteFaceSingleInstancePipe", AnotherInstanceStarted);
+                KnownStrings.SingleInstancePipeName, AnotherInstanceStarted);
         }
 
         void AnotherInstanceStarted(string payload)

@@ -40,6 +40,6 @@ namespace ElraVio.Vcp.Services
         /// <param name="action">The event action</param>
         /// <param name="label">The event label</param>
         /// <returns>The track task</returns>
-        Task TrackEventAsync(string category, string action, string label);
+        Task TrackEventAsync(string category, string action, string label = "");
     }
 }

@@ -8,7 +8,7 @@ namespace ElraVio.Vcp.Utils
 {
     public static class ImageUtils
     {
-        public static BitmapImage  BitmapToImageSource(Bitmap bitmap)
+        public static BitmapImage  BitmapToImageSource(this Bitmap bitmap)
         {
             using (MemoryStream memory = new MemoryStream())
             {

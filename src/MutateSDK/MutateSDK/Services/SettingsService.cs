@@ -1,4 +1,3 @@
-using ElraVio.Vcp.Services.Native;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

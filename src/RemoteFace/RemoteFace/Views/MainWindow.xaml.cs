@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.ViewModels;
 using MahApps.Metro.IconPacks;
 using Prism.Ioc;

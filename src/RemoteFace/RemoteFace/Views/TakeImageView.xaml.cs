@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using ElraVio.Vcp.Config;
-using ElraVio.Vcp.Controls;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using ElraVio.Vcp.Utils;

@@ -15,7 +15,6 @@ using Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;

@@ -1,4 +1,3 @@
-using ElraVio.Vcp.Helpers;
 using ElraVio.Vcp.Services;
 using Prism.Commands;
 using Prism.Mvvm;

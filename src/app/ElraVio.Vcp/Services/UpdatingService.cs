@@ -299,7 +299,7 @@ namespace ElraVio.Vcp.Services
 
         #region Constants
 
-        protected readonly string updateServer = "https://releases.example/remote-face-win/";
+        protected readonly string updateServer = Properties.Settings.Default.UpdateServerAddress;
 
         protected readonly string setupFilePattern = "RemoteFace-install-{0}.exe";
 

@@ -1,4 +1,3 @@
-using ElraVio.Vcp.Core;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using GoogleAnalyticsTracker.Simple;

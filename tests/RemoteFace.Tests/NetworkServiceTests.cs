@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using ElraVio.Vcp.Events;
+using ElraVio.Vcp.Services;
+using Prism.Events;
+using VcamService;
+using Xunit;
+using UserSettings = ElraVio.Vcp.Properties.Settings;
+
+namespace RemoteFace.Tests
+{
+    public sealed class VcamServerFixture : IDisposable
+    {
+        public const string Password = "secret";
+        public const string ActiveLogin = "active@example.com";
+        public const string InactiveLogin = "inactive@example.com";
+
+        public VcamServerFixture()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var portNumber = ((IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            Server = new VcamServer(portNumber, null, new Dictionary<string, string>
+            {
+                { ActiveLogin, Password },
+                { InactiveLogin, Password }
+            });
+            Server.Start();
+            Server.Activate(ActiveLogin);
+        }
+
+        public VcamServer Server { get; }
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    public class NetworkServiceTests : IClassFixture<VcamServerFixture>
+    {
+        private readonly VcamServer _server;
+        private readonly EventAggregator _ea = new EventAggregator();
+        private readonly AppConfigService _config = new AppConfigService(new LoggerService());
+
+        public NetworkServiceTests(VcamServerFixture fixture)
+        {
+            _server = fixture.Server;
+            UserSettings.Default["ServerAddress"] = _server.BaseAddress;
+        }
+
+        // as the program builds it
+        private NetworkService NewNetworkService()
+            => new NetworkService(new LoggerService(), _config, _ea, new AnalyticsService(_config, _ea));
+
+        [Fact]
+        public async Task PasswordSignInOfAnActiveAccountStoresItsLoginAndTokens()
+        {
+            var network = NewNetworkService();
+
+            var result = await network.SignInWithPwdAsync("Active@Example.com", VcamServerFixture.Password);
+
+            Assert.Equal(SignInStatus.OK, result.Status);
+            Assert.Equal(SignInKind.WITH_PASSWORD, result.Kind);
+            Assert.True(network.IsLoggedIn);
+            Assert.Equal(VcamServerFixture.ActiveLogin, _config.Login);
+            Assert.False(string.IsNullOrEmpty(_config.AccessToken));
+            Assert.False(string.IsNullOrEmpty(_config.RefreshToken));
+        }
+
+        [Fact]
+        public async Task WrongPasswordIsIncorrect()
+        {
+            var result = await NewNetworkService().SignInWithPwdAsync(VcamServerFixture.ActiveLogin, "wrong");
+
+            Assert.Equal(SignInStatus.INCORRECT, result.Status);
+        }
+
+        [Fact]
+        public async Task AccountLeftInactiveCannotSignIn()
+        {
+            var result = await NewNetworkService().SignInWithPwdAsync(VcamServerFixture.InactiveLogin, VcamServerFixture.Password);
+
+            Assert.Equal(SignInStatus.SUBSCRIPTION_INACTIVE, result.Status);
+        }
+
+        [Fact]
+        public async Task SignInWithStoredTokensRefreshesAStaleAccessToken()
+        {
+            await NewNetworkService().SignInWithPwdAsync(VcamServerFixture.ActiveLogin, VcamServerFixture.Password);
+            var staleToken = _config.AccessToken;
+            _server.ExpireAccessTokens();
+
+            var result = await NewNetworkService().SignInAsync();
+
+            Assert.Equal(SignInStatus.OK, result.Status);
+            Assert.Equal(SignInKind.WITH_TOKEN, result.Kind);
+            Assert.NotEqual(staleToken, _config.AccessToken);
+        }
+
+        [Fact]
+        public async Task SignOutClearsTheStoredTokens()
+        {
+            var network = NewNetworkService();
+            await network.SignInWithPwdAsync(VcamServerFixture.ActiveLogin, VcamServerFixture.Password);
+            var signedOut = false;
+            _ea.GetEvent<SignedOutEvent>().Subscribe(() => signedOut = true);
+
+            network.SignOut();
+
+            Assert.True(signedOut);
+            Assert.False(network.IsLoggedIn);
+            Assert.Equal("", _config.AccessToken);
+            Assert.Equal("", _config.RefreshToken);
+            var next = await NewNetworkService().SignInAsync();
+            Assert.Equal(SignInStatus.ERROR, next.Status);
+        }
+
+        [Fact]
+        public async Task PhotoTakenWithTheSmartphoneComesBackThroughTheQrCodeData()
+        {
+            var network = NewNetworkService();
+            await network.SignInWithPwdAsync(VcamServerFixture.ActiveLogin, VcamServerFixture.Password);
+            var qr = await network.GetQrCodeData(CancellationToken.None);
+            var phone = new HttpClient();
+            var photo = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
+
+            var visited = network.PollSelfieDetails(qr.url, CancellationToken.None);
+            (await phone.GetAsync(qr.upload_page_url)).EnsureSuccessStatusCode();
+            Assert.True(await visited);
+
+            var statusChanged = false;
+            var file = network.PollFileUrl(qr.file_url, CancellationToken.None, () => statusChanged = true, 0, 10);
+            await Task.Delay(100);
+            (await phone.PostAsync(qr.upload_page_url, new ByteArrayContent(photo))).EnsureSuccessStatusCode();
+            Assert.Equal(photo, await file);
+            Assert.True(statusChanged);
+        }
+
+        [Fact]
+        public async Task ServerThatCannotBeFoundGivesNoConnection()
+        {
+            UserSettings.Default["ServerAddress"] = "http://vcam-service.invalid";
+
+            var result = await NewNetworkService().SignInWithPwdAsync(VcamServerFixture.ActiveLogin, VcamServerFixture.Password);
+
+            Assert.Equal(SignInStatus.NO_CONNECTION, result.Status);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using System.Threading.Tasks;
+using ElraVio.Vcp;
+using ElraVio.Vcp.Events;
+using ElraVio.Vcp.Services;
+using ElraVio.Vcp.Utils;
+using Prism.Events;
+using Xunit;
+
+namespace RemoteFace.Tests
+{
+    public class PipeTests
+    {
+        [Fact]
+        public async Task IpcServiceTellsTheCameraPluginWhichSettingsChanged()
+        {
+            var ipc = new IpcService(new LoggerService(), new EventAggregator());
+            try
+            {
+                using (var plugin = new NamedPipeServerStream("remoteFacePipe", PipeDirection.In))
+                {
+                    var notified = ipc.NotifySettingsUpdated(new List<string> { "camera_name", "background_file" });
+                    Assert.True(plugin.WaitForConnectionAsync().Wait(10000));
+                    Assert.Equal("settings_updated;camera_name;background_file", new StreamReader(plugin).ReadLine());
+                    await notified;
+                }
+
+                // the camera plugin is not running: the notification gives up without an error
+                await ipc.NotifySettingsUpdated(new List<string> { "camera_name" });
+            }
+            finally
+            {
+                ipc.IsRunning = false;
+            }
+        }
+
+        [Fact]
+        public void IpcServicePublishesTheCameraPluginsAnalyticsLines()
+        {
+            var ea = new EventAggregator();
+            var received = new TaskCompletionSource<string>();
+            ea.GetEvent<CameraEvent>().Subscribe(payload => received.TrySetResult(payload));
+            using (var plugin = new NamedPipeServerStream("remoteFacePipeAnalytics", PipeDirection.Out))
+            {
+                var ipc = new IpcService(new LoggerService(), ea);
+                try
+                {
+                    Assert.True(plugin.WaitForConnectionAsync().Wait(10000));
+                    var writer = new StreamWriter(plugin) { AutoFlush = true };
+                    writer.WriteLine("log;not for analytics");
+                    writer.WriteLine("analytics_handler;camera_stoped;crash");
+
+                    Assert.True(received.Task.Wait(10000));
+                    Assert.Equal("camera_stoped;crash", received.Task.Result);
+                }
+                finally
+                {
+                    ipc.IsRunning = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void SecondStartReachesTheFirstInstance()
+        {
+            var received = new TaskCompletionSource<string>();
+            var firstInstance = new PipeEventsListener(KnownStrings.SingleInstancePipeName, message => received.TrySetResult(message));
+            try
+            {
+                PipeEventsSender.SendEvent(KnownStrings.SingleInstanceStarted, KnownStrings.SingleInstancePipeName);
+
+                Assert.True(received.Task.Wait(10000));
+                Assert.Equal(KnownStrings.SingleInstanceStarted, received.Task.Result.Trim());
+            }
+            finally
+            {
+                firstInstance.Stop();
+            }
+        }
+    }
+}
