@@ -49,10 +49,7 @@ namespace DotNetOpenAuth.OAuth2
     {
         public AuthorizationState(IEnumerable<string> scopes = null)
         {
-            Scope = new HashSet<string>(scopes ?? new string[0]);
         }
-
-        public HashSet<string> Scope { get; }
 
         public string AccessToken { get; set; }
 
@@ -73,9 +70,9 @@ namespace DotNetOpenAuth.OAuth2
         }
 
         /// <summary>Password grant; a refusal or a transport error is a ProtocolException carrying the WebException.</summary>
-        public IAuthorizationState ExchangeUserCredentialForToken(string userName, string password, IEnumerable<string> scopes = null)
+        public IAuthorizationState ExchangeUserCredentialForToken(string userName, string password)
         {
-            var state = new AuthorizationState(scopes);
+            var state = new AuthorizationState();
             RequestToken(state, "grant_type=password&username=" + HttpUtility.UrlEncode(userName)
                                 + "&password=" + HttpUtility.UrlEncode(password));
             return state;
