@@ -53,8 +53,6 @@ namespace GoogleAnalyticsTracker.Core.TrackerParameters
         public string ApplicationName { get; set; }
 
         public string UserLanguage { get; set; }
-
-        public string ClientId { get; set; }
     }
 
     public class EventTracking : GeneralParameters
@@ -113,7 +111,6 @@ namespace GoogleAnalyticsTracker.Simple
 
         public Task TrackAsync(GeneralParameters hit)
         {
-            hit.ClientId = AnalyticsSession?.SessionId;
             AmendParameters(hit);
             lock (_hits)
             {

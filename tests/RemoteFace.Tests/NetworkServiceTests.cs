@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -27,7 +28,8 @@ namespace RemoteFace.Tests
             port.Start();
             var portNumber = ((IPEndPoint)port.LocalEndpoint).Port;
             port.Stop();
-            Server = new VcamServer(portNumber, null, new Dictionary<string, string>
+            Releases = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            Server = new VcamServer(portNumber, Releases, new Dictionary<string, string>
             {
                 { ActiveLogin, Password },
                 { InactiveLogin, Password }
@@ -37,6 +39,8 @@ namespace RemoteFace.Tests
         }
 
         public VcamServer Server { get; }
+
+        public string Releases { get; }
 
         public void Dispose() => Server.Dispose();
     }

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using ElraVio.Vcp;
-using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using ElraVio.Vcp.Utils;
+using GoogleAnalyticsTracker.Core.TrackerParameters;
+using GoogleAnalyticsTracker.Simple;
 using Prism.Events;
 using Xunit;
 
@@ -38,11 +40,12 @@ namespace RemoteFace.Tests
         }
 
         [Fact]
-        public void IpcServicePublishesTheCameraPluginsAnalyticsLines()
+        public void CameraPluginsAnalyticsLinesReachTheTracker()
         {
             var ea = new EventAggregator();
-            var received = new TaskCompletionSource<string>();
-            ea.GetEvent<CameraEvent>().Subscribe(payload => received.TrySetResult(payload));
+            var analytics = new AnalyticsService(new AppConfigService(new LoggerService()), ea);
+            var tracker = (SimpleTracker)typeof(AnalyticsService)
+                .GetField("tracker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(analytics);
             using (var plugin = new NamedPipeServerStream("remoteFacePipeAnalytics", PipeDirection.Out))
             {
                 var ipc = new IpcService(new LoggerService(), ea);
@@ -53,8 +56,11 @@ namespace RemoteFace.Tests
                     writer.WriteLine("log;not for analytics");
                     writer.WriteLine("analytics_handler;camera_stoped;crash");
 
-                    Assert.True(received.Task.Wait(10000));
-                    Assert.Equal("camera_stoped;crash", received.Task.Result);
+                    Assert.True(SpinWait.SpinUntil(() => tracker.Hits.Count > 0, 10000));
+                    var hit = Assert.IsType<EventTracking>(Assert.Single(tracker.Hits));
+                    Assert.Equal("Camera", hit.Category);
+                    Assert.Equal("Stopped", hit.Action);
+                    Assert.Equal("crash", hit.Label);
                 }
                 finally
                 {

@@ -52,7 +52,7 @@ namespace ElraVio.Vcp.Services
             _ea.GetEvent<SignedOutEvent>().Subscribe(SignedOut, ThreadOption.UIThread);
             _dialogService = dialogService;
             pipeEventsListener = new PipeEventsListener(
-                KnownStrings.SingleInstancePipeName, AnotherInstanceStarted);
+                "remoteFaceSingleInstancePipe", AnotherInstanceStarted);
         }
 
         void AnotherInstanceStarted(string payload)
