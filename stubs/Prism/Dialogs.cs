@@ -1,11 +1,14 @@
 // Stand-in for Prism.Services.Dialogs (Prism is not served by the registry): shows a registered
-// dialog view in a window, modeless (Show) or modal (ShowDialog).
+// dialog view in a window, modeless (Show) or modal (ShowDialog), styled by the view's Dialog.WindowStyle.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using System.Windows.Markup;
 using Prism.Ioc;
+
+[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Services.Dialogs")]
 
 namespace Prism.Services.Dialogs
 {
@@ -78,6 +81,17 @@ namespace Prism.Services.Dialogs
         void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback);
     }
 
+    public static class Dialog
+    {
+        /// <summary>The style of the window that shows the dialog view it is set on.</summary>
+        public static readonly DependencyProperty WindowStyleProperty =
+            DependencyProperty.RegisterAttached("WindowStyle", typeof(Style), typeof(Dialog));
+
+        public static Style GetWindowStyle(DependencyObject obj) => (Style)obj.GetValue(WindowStyleProperty);
+
+        public static void SetWindowStyle(DependencyObject obj, Style value) => obj.SetValue(WindowStyleProperty, value);
+    }
+
     public class DialogService : IDialogService
     {
         private readonly IContainerExtension _container;
@@ -99,6 +113,7 @@ namespace Prism.Services.Dialogs
             var dialog = (IDialogAware)view.DataContext;
             var window = new Window
             {
+                Style = Dialog.GetWindowStyle(view),
                 Content = view,
                 DataContext = dialog,
                 SizeToContent = SizeToContent.WidthAndHeight,
