@@ -42,7 +42,11 @@ namespace RemoteFace.Tests
 
         public string Releases { get; }
 
-        public void Dispose() => Server.Dispose();
+        public void Dispose()
+        {
+            Server.Dispose();
+            Directory.Delete(Releases, true);
+        }
     }
 
     public class NetworkServiceTests : IClassFixture<VcamServerFixture>
