@@ -12,6 +12,8 @@ namespace RemoteFace.Tests
     public class UpdatingServiceTests : IClassFixture<VcamServerFixture>
     {
         private readonly VcamServerFixture _fixture;
+        // made first: where no settings are saved yet, its upgrade reloads them
+        private readonly AppConfigService _config = new AppConfigService(new LoggerService());
 
         public UpdatingServiceTests(VcamServerFixture fixture)
         {
@@ -23,14 +25,13 @@ namespace RemoteFace.Tests
         public async Task OnlyANewerVersionOnTheReleasesServerIsAnUpdate()
         {
             var ea = new EventAggregator();
-            var config = new AppConfigService(new LoggerService());
-            var analytics = new AnalyticsService(config, ea);
-            var current = new Version(config.AppVersion);
+            var analytics = new AnalyticsService(_config, ea);
+            var current = new Version(_config.AppVersion);
             var versionFile = Path.Combine(_fixture.Releases, "app.version");
             File.WriteAllText(versionFile, new Version(current.Major, current.Minor, current.Build + 1, 0) + "\r\n");
             // as the program builds it; the check does not use the file system service
-            var updating = new UpdatingService(config, analytics, null, new LoggerService(),
-                new NetworkService(new LoggerService(), config, ea, analytics), ea);
+            var updating = new UpdatingService(_config, analytics, null, new LoggerService(),
+                new NetworkService(new LoggerService(), _config, ea, analytics), ea);
 
             Assert.Equal(UpdatingStateEnum.UpdateAvailable, (await updating.CheckForUpdatesAsync()).State);
 
