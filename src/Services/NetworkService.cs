@@ -290,11 +290,6 @@ namespace ElraVio.Vcp.Services
             return await ExecuteRequestWithReauthorization(async () => await _httpClient.GetAsync(fileUrl, cancellationToken));
         }
 
-        private async Task<HttpResponseMessage> GetAsync(Uri fileUrl)
-        {
-            return await ExecuteRequestWithReauthorization(async () => await _httpClient.GetAsync(fileUrl));
-        }
-
         public SignInStatus SignInWithPwd(string userName, string pwd)
         {
             try
@@ -398,7 +393,7 @@ namespace ElraVio.Vcp.Services
                 {
                     InitHttpClient();
                 }
-                responseMessage = await GetAsync(url);
+                responseMessage = await _httpClient.GetAsync(url);
             }
             catch (HttpRequestException ex)
             {

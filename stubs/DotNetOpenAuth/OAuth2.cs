@@ -78,11 +78,18 @@ namespace DotNetOpenAuth.OAuth2
             return state;
         }
 
-        /// <summary>Refresh grant: renews both tokens of the state.</summary>
+        /// <summary>Refresh grant: renews both tokens of the state; false when the server refuses the refresh token.</summary>
         public bool RefreshAuthorization(IAuthorizationState authorization)
         {
-            RequestToken(authorization, "grant_type=refresh_token&refresh_token=" + HttpUtility.UrlEncode(authorization.RefreshToken));
-            return true;
+            try
+            {
+                RequestToken(authorization, "grant_type=refresh_token&refresh_token=" + HttpUtility.UrlEncode(authorization.RefreshToken));
+                return true;
+            }
+            catch (ProtocolException ex) when ((ex.InnerException as WebException)?.Response != null)
+            {
+                return false;
+            }
         }
 
         public DelegatingHandler CreateAuthorizingHandler(string accessToken)

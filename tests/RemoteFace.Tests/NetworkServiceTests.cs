@@ -21,6 +21,7 @@ namespace RemoteFace.Tests
         public const string Password = "secret";
         public const string ActiveLogin = "active@example.com";
         public const string InactiveLogin = "inactive@example.com";
+        public const string AccentedLogin = "rené@example.com";
 
         public VcamServerFixture()
         {
@@ -32,10 +33,12 @@ namespace RemoteFace.Tests
             Server = new VcamServer(portNumber, Releases, new Dictionary<string, string>
             {
                 { ActiveLogin, Password },
-                { InactiveLogin, Password }
+                { InactiveLogin, Password },
+                { AccentedLogin, Password }
             });
             Server.Start();
             Server.Activate(ActiveLogin);
+            Server.Activate(AccentedLogin);
         }
 
         public VcamServer Server { get; }
@@ -65,17 +68,19 @@ namespace RemoteFace.Tests
         private NetworkService NewNetworkService()
             => new NetworkService(new LoggerService(), _config, _ea, new AnalyticsService(_config, _ea));
 
-        [Fact]
-        public async Task PasswordSignInOfAnActiveAccountStoresItsLoginAndTokens()
+        [Theory]
+        [InlineData("Active@Example.com", VcamServerFixture.ActiveLogin)]
+        [InlineData("René@Example.com", VcamServerFixture.AccentedLogin)]
+        public async Task PasswordSignInOfAnActiveAccountStoresItsLoginAndTokens(string typed, string login)
         {
             var network = NewNetworkService();
 
-            var result = await network.SignInWithPwdAsync("Active@Example.com", VcamServerFixture.Password);
+            var result = await network.SignInWithPwdAsync(typed, VcamServerFixture.Password);
 
             Assert.Equal(SignInStatus.OK, result.Status);
             Assert.Equal(SignInKind.WITH_PASSWORD, result.Kind);
             Assert.True(network.IsLoggedIn);
-            Assert.Equal(VcamServerFixture.ActiveLogin, _config.Login);
+            Assert.Equal(login, _config.Login);
             Assert.False(string.IsNullOrEmpty(_config.AccessToken));
             Assert.False(string.IsNullOrEmpty(_config.RefreshToken));
         }
@@ -108,6 +113,12 @@ namespace RemoteFace.Tests
             Assert.Equal(SignInStatus.OK, result.Status);
             Assert.Equal(SignInKind.WITH_TOKEN, result.Kind);
             Assert.NotEqual(staleToken, _config.AccessToken);
+
+            // a refresh token that the server refuses ends the sign-in in an error, not an exception
+            _config.RefreshToken = "revoked";
+            _server.ExpireAccessTokens();
+            result = await NewNetworkService().SignInAsync();
+            Assert.Equal(SignInStatus.ERROR, result.Status);
         }
 
         [Fact]

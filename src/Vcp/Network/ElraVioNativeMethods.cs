@@ -129,9 +129,9 @@ namespace ElraVio.Vcp.NativeMethods
             return new Version(s.Trim('\0'));
         }
 
-        public static void InitElraVio(string programName, string resourcesPath)
+        public static int InitElraVio(string programName, string resourcesPath)
         {
-            initElraVio(programName, resourcesPath);
+            return initElraVio(programName, resourcesPath);
         }
 
         public static int GenerateAvatar(ElraVioParams avatarParams, ReportProgress reportProgressFunc)

@@ -18,7 +18,7 @@ namespace ElraVio.Vcp.Utils
             var encryptor = cryptoProvider.CreateEncryptor(key, IV);
             try
             {
-                byte[] buffer = Encoding.ASCII.GetBytes(str);
+                byte[] buffer = Encoding.UTF8.GetBytes(str);
                 return System.Convert.ToBase64String(encryptor.TransformFinalBlock(buffer, 0, buffer.Length));
             }
             catch (System.FormatException)
@@ -46,7 +46,7 @@ namespace ElraVio.Vcp.Utils
             {
                 byte[] buffer = System.Convert.FromBase64String(str);
                 byte[] transformed = decryptor.TransformFinalBlock(buffer, 0, buffer.Length);
-                return Encoding.ASCII.GetString(transformed);
+                return Encoding.UTF8.GetString(transformed);
 
             } 
             catch (System.FormatException)

@@ -79,14 +79,11 @@ namespace ElraVio.Vcp.Services
         {
             var encodedJson = JsonConvert.SerializeObject(settings.Encode());
             _fs.SaveSettingsFile(encodedJson);
-            if (lastSavedSettings != null)
+            var updatedProperties = Diff(lastSavedSettings, settings);
+            if (updatedProperties.Count > 0)
             {
-                var updatedProperties = Diff(lastSavedSettings, settings);
-                if (updatedProperties.Count > 0)
-                {
-                    _ipcService.NotifySettingsUpdated(updatedProperties);
-                }
-            }           
+                _ipcService.NotifySettingsUpdated(updatedProperties);
+            }
             lastSavedSettings = settings;
         }
     }

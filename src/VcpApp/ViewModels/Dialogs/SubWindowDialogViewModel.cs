@@ -68,7 +68,8 @@ namespace ElraVio.Vcp.ViewModels.Dialogs
             get => _isVideoChecked;
             set
             {
-                if (value == _isVideoChecked) return;
+                // no camera but the disabled entry: nothing to turn on
+                if (value == _isVideoChecked || (value && Cameras.Count < 2)) return;
                 if (value == true)
                 {
                     SelectedCamIndex = _lastVideoIdx == default(int) ? 1 : _lastVideoIdx;
@@ -88,7 +89,8 @@ namespace ElraVio.Vcp.ViewModels.Dialogs
             get => _isMicrophoneChecked;
             set
             {
-                if (value == _isMicrophoneChecked) return;
+                // no microphone but the disabled entry: nothing to turn on
+                if (value == _isMicrophoneChecked || (value && Microphones.Count < 2)) return;
                 if (value == true)
                 {
                     SelectedMicIndex = _lastMicrophoneIdx == default(int) ? 1 : _lastMicrophoneIdx;

@@ -93,7 +93,7 @@ namespace ElraVio.Vcp.ViewModels
                                           {
                                               StartUpdate();
                                           }
-                                          else if (r.Result == ButtonResult.Cancel)
+                                          else
                                           {
                                               IsUpdateDialogVisible = false;
                                           }

@@ -9,6 +9,7 @@ namespace ElraVio.Vcp.Services
     {
         private IFileSystemService _fs;
         private ILoggerService _logger;
+        private int _initCode;
 		
         public AvatarService(IFileSystemService fsService, ILoggerService logger)
         {
@@ -17,8 +18,8 @@ namespace ElraVio.Vcp.Services
             _fs = fsService;
 
             _logger.Logger.Info("Elravio is about to be initialized with resources path: {val}", _fs.DirResourcesElraVio);
-            ElraVioNativeMethods.InitElraVio("remote_face", _fs.DirResourcesElraVio);
-            _logger.Logger.Info("Elravio initialized with {val}", new Dictionary<string, string>{ { "Dir", _fs.DirResourcesElraVio } });
+            _initCode = ElraVioNativeMethods.InitElraVio("remote_face", _fs.DirResourcesElraVio);
+            _logger.Logger.Info("Elravio initialized with {val}", new Dictionary<string, string>{ { "Dir", _fs.DirResourcesElraVio }, { "code", _initCode.ToString() } });
 
             ElraVioNativeMethods.setAdvancedLogs(true);
             ElraVioNativeMethods.setLoggingFile(Path.Combine(logger.DirLogs, "elravio.log"));
@@ -34,6 +35,11 @@ namespace ElraVio.Vcp.Services
         public int GenerateAvatar(string imageGuid)
         {
             _logger.Logger.Info("GenerateAvatar: {value1}", new Dictionary<string, string> { { "guid", imageGuid } });
+            if (_initCode != 0)
+            {
+                // the engine did not initialize: its error code is the generation's
+                return _initCode;
+            }
             ElraVioParams param = new ElraVioParams();
             param.pipelineType = ElraVioPipelineType.ELRAVIO_PIPELINE_HEAD;
             param.outputMeshFormat = ElraVioMeshFormat.ELRAVIO_MESH_FORMAT_PLY;
