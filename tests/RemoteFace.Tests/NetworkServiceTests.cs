@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ElraVio.Vcp.Events;
@@ -81,6 +83,9 @@ namespace RemoteFace.Tests
             Assert.Equal(SignInKind.WITH_PASSWORD, result.Kind);
             Assert.True(network.IsLoggedIn);
             Assert.Equal(login, _config.Login);
+            // stored under the user's own data protection, not a key that ships in the program
+            var stored = Convert.FromBase64String(UserSettings.Default.Email);
+            Assert.Equal(login, Encoding.UTF8.GetString(ProtectedData.Unprotect(stored, null, DataProtectionScope.CurrentUser)));
             Assert.False(string.IsNullOrEmpty(_config.AccessToken));
             Assert.False(string.IsNullOrEmpty(_config.RefreshToken));
         }

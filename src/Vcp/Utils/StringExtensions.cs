@@ -11,15 +11,10 @@ namespace ElraVio.Vcp.Utils
             {
                 return str;
             }
-            DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
-            byte[] key = { 1, 2, 3, 4, 5, 6, 7, 8 };
-            byte[] IV = { 8, 7, 6, 5, 4, 3, 2, 1 };
-
-            var encryptor = cryptoProvider.CreateEncryptor(key, IV);
             try
             {
                 byte[] buffer = Encoding.UTF8.GetBytes(str);
-                return System.Convert.ToBase64String(encryptor.TransformFinalBlock(buffer, 0, buffer.Length));
+                return System.Convert.ToBase64String(ProtectedData.Protect(buffer, null, DataProtectionScope.CurrentUser));
             }
             catch (System.FormatException)
             { 
@@ -45,7 +40,16 @@ namespace ElraVio.Vcp.Utils
             try
             {
                 byte[] buffer = System.Convert.FromBase64String(str);
-                byte[] transformed = decryptor.TransformFinalBlock(buffer, 0, buffer.Length);
+                byte[] transformed;
+                try
+                {
+                    transformed = ProtectedData.Unprotect(buffer, null, DataProtectionScope.CurrentUser);
+                }
+                catch (CryptographicException)
+                {
+                    // a value stored before under the fixed DES key
+                    transformed = decryptor.TransformFinalBlock(buffer, 0, buffer.Length);
+                }
                 return Encoding.UTF8.GetString(transformed);
 
             } 
