@@ -29,7 +29,7 @@ namespace ElraVio.Vcp.Services
             
 			parameters.CustomDimension1 = OsVersion;
             parameters.ApplicationVersion = AppVersion;
-            parameters.ApplicationName = "RemoteFace";
+            parameters.ApplicationName = Properties.Resources.AppName;
             parameters.UserLanguage = System.Globalization.CultureInfo.CurrentCulture.ToString();
             base.AmendParameters(parameters);
         }

@@ -52,7 +52,7 @@ namespace ElraVio.Vcp.Services
             _ea.GetEvent<SignedOutEvent>().Subscribe(SignedOut, ThreadOption.UIThread);
             _dialogService = dialogService;
             pipeEventsListener = new PipeEventsListener(
-                "remoteFaceSingleInstancePipe", AnotherInstanceStarted);
+                KnownStrings.SingleInstancePipeName, AnotherInstanceStarted);
         }
 
         void AnotherInstanceStarted(string payload)

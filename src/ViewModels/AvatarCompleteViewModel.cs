@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using ElraVio.Vcp.Utils;
@@ -143,12 +144,12 @@ namespace ElraVio.Vcp.ViewModels {
             string preview = _backgroundService.Load(ModelBackgrounds[SelectedBackgroundIdx].PathToImage);
             param.Add("uuid", AvatarUuid);
             param.Add("preview", preview);
-            _regionManager.RequestNavigate("ContentRegion", new Uri("PluginManagementView", UriKind.Relative), param);
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("PluginManagementView", UriKind.Relative), param);
         }
 
         private void GenerateAnotherAvatar() {
             _analyticsService.TrackEventAsync(DisplayName, "Generate Another Avatar", "");
-            _regionManager.RequestNavigate("ContentRegion", new Uri("StartScreenView", UriKind.Relative));
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("StartScreenView", UriKind.Relative));
 
         }
 

@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using Prism.Events;
@@ -54,7 +55,7 @@ namespace ElraVio.Vcp.ViewModels
             param.Add("uuid", obj.uuid);
 	        param.Add("code", obj.code);
             param.Add("title", "Your avatar is ready!");
-            _regionManager.RequestNavigate("ContentRegion" , new Uri("AvatarCompleteView" , UriKind.Relative),  param);
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion , new Uri("AvatarCompleteView" , UriKind.Relative),  param);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
@@ -126,7 +127,7 @@ namespace ElraVio.Vcp.ViewModels
             _dialogService.ShowDialog("NotificationDialog",
                                     new DialogParameters($"message={message}"),
                                         (r) => {
-                                            _regionManager.RequestNavigate("ContentRegion" , new Uri("StartScreenView" , UriKind.Relative));
+                                            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion , new Uri("StartScreenView" , UriKind.Relative));
                                         });
 
             

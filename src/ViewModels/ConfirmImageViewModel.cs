@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Services;
 using Prism.Commands;
 using Prism.Events;
@@ -44,7 +45,7 @@ namespace ElraVio.Vcp.ViewModels
             _analyticsService.TrackEventAsync("Take a selfie", "Retake" , "");
             _logger.Logger.Info("Retake image");
             _fs.RemoveImage(ImageUuid);
-            _regionManager.RequestNavigate("ContentRegion", new Uri("TakeImageView", UriKind.Relative));
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("TakeImageView", UriKind.Relative));
         }
         private void GenerateAvatar()
         {
@@ -78,13 +79,13 @@ namespace ElraVio.Vcp.ViewModels
             {
                 _logger.Logger.Info("Generate avatar {uuid}", ImageUuid);
                 param.Add("uuid", ImageUuid);
-                _regionManager.RequestNavigate("ContentRegion", new Uri("AvatarGenerationIdleView", UriKind.Relative), param);
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("AvatarGenerationIdleView", UriKind.Relative), param);
             }
             else
             {
                 param.Add("generateFromFile", true);
 
-                _regionManager.RequestNavigate("ContentRegion", new Uri("StartScreenView", UriKind.Relative), param);
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("StartScreenView", UriKind.Relative), param);
             }
         }
 

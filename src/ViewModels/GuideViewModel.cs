@@ -1,4 +1,5 @@
 using System;
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Services;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -23,7 +24,7 @@ namespace ElraVio.Vcp.ViewModels
         {
             _logger.Logger.Info("Opening next view");
 
-            _regionManager.RequestNavigate("ContentRegion", new Uri("RecommendationsView", UriKind.Relative));
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("RecommendationsView", UriKind.Relative));
 
         }
     }

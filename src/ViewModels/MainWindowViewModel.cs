@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.NativeMethods;
 using ElraVio.Vcp.Services;
@@ -60,7 +61,7 @@ namespace ElraVio.Vcp.ViewModels
         private void SignedOutHandler()
         {
             _logger.Logger.Info("Signed Out");
-            _regionManager.RequestNavigate("ContentRegion", new Uri(nameof(SignInView), UriKind.Relative));
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri(nameof(SignInView), UriKind.Relative));
         }
 
         private void SignedInHandler(string email)
@@ -108,7 +109,7 @@ namespace ElraVio.Vcp.ViewModels
         {
             if (path != null)
             {
-                _regionManager.RequestNavigate("ContentRegion",
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion,
                                                new Uri(path, UriKind.Relative));
             }
         }
@@ -119,12 +120,12 @@ namespace ElraVio.Vcp.ViewModels
                 || string.IsNullOrEmpty(_appConfigService.AccessToken))
             {
                 _logger.Logger.Info("User is not logged in");
-                _regionManager.RequestNavigate("ContentRegion",
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion,
                                                new Uri(nameof(SignInView), UriKind.Relative));
             }
             else
             {
-                _regionManager.RequestNavigate("ContentRegion", new Uri(nameof(SignInIdleView), UriKind.Relative));
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri(nameof(SignInIdleView), UriKind.Relative));
             }
         }
 
@@ -184,14 +185,14 @@ namespace ElraVio.Vcp.ViewModels
                 {
                     _logger.Logger.Info("Avatar needs to be regenerated!");
                     lastAvatarUuidParameters.Add("recalculation", true);
-                    _regionManager.RequestNavigate("ContentRegion",
+                    _regionManager.RequestNavigate(Constants.Navigation.ContentRegion,
                         new Uri(nameof(AvatarGenerationIdleView), UriKind.Relative),
                         lastAvatarUuidParameters);
                 }
                 else
                 {
                     lastAvatarUuidParameters.Add("code", 0);
-                    _regionManager.RequestNavigate("ContentRegion",
+                    _regionManager.RequestNavigate(Constants.Navigation.ContentRegion,
                         new Uri(nameof(AvatarCompleteView), UriKind.Relative),
                         lastAvatarUuidParameters);
                 }
@@ -199,7 +200,7 @@ namespace ElraVio.Vcp.ViewModels
             else
             {
                 _logger.Logger.Info("Opening guide");
-                _regionManager.RequestNavigate("ContentRegion", new Uri(nameof(GuideView), UriKind.Relative));
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri(nameof(GuideView), UriKind.Relative));
             }
         }
 

@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Services;
 using GoogleAnalyticsTracker.Simple;
 using Prism.Commands;
@@ -53,7 +54,7 @@ namespace ElraVio.Vcp.ViewModels
         {
             NavigationParameters p = new NavigationParameters();
             p.Add("uuid", AvatarUuid);
-            _regionManager.RequestNavigate("ContentRegion", new Uri("AvatarCompleteView", UriKind.Relative), p);
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("AvatarCompleteView", UriKind.Relative), p);
         }
 
         public ImageSource AvatarPreview

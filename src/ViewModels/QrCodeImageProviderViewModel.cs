@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using ElraVio.Vcp.Utils;
@@ -173,7 +174,7 @@ namespace ElraVio.Vcp.ViewModels
                 var uuid = _fileSystemService.SaveRawBytesAsImage(fileData);
                 NavigationParameters p = new NavigationParameters();
                 p.Add("uuid", uuid);
-                _regionManager.RequestNavigate("ContentRegion", new Uri("AvatarGenerationIdleView", UriKind.Relative), p);
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("AvatarGenerationIdleView", UriKind.Relative), p);
             }
         }
 

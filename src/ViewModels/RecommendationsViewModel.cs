@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Services;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -21,7 +22,7 @@ namespace ElraVio.Vcp.ViewModels
 
         private void OpenNextView()
         {
-            _regionManager.RequestNavigate("ContentRegion", new Uri("StartScreenView", UriKind.Relative));
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("StartScreenView", UriKind.Relative));
         }
     }
 }

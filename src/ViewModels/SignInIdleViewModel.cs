@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using Prism.Commands;
@@ -113,7 +114,7 @@ namespace ElraVio.Vcp.ViewModels
                             NavigationParameters p = new NavigationParameters();
                             p.Add("isError", true);
                             p.Add("errorText", errorText);
-                            _regionManager.RequestNavigate("ContentRegion", new Uri("SignInView", UriKind.Relative), p);
+                            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("SignInView", UriKind.Relative), p);
                         });
                     }
                     break;
@@ -144,7 +145,7 @@ namespace ElraVio.Vcp.ViewModels
                             NavigationParameters p = new NavigationParameters();
                             p.Add("isError", true);
                             p.Add("errorText", errorText);
-                            _regionManager.RequestNavigate("ContentRegion", new Uri("SignInView", UriKind.Relative), p);
+                            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("SignInView", UriKind.Relative), p);
                         });
                     }
                     break;

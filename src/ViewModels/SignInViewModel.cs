@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Services;
 using ElraVio.Vcp.Services.Network;
 using Prism.Commands;
@@ -129,7 +130,7 @@ namespace ElraVio.Vcp.ViewModels
             NavigationParameters p = new NavigationParameters();
             p.Add("email", Email);
             p.Add("pwd", pwd);
-            _regionManager.RequestNavigate("ContentRegion", new Uri("SignInIdleView", UriKind.Relative), p);
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("SignInIdleView", UriKind.Relative), p);
         }
 
         public void OnNavigatedTo(NavigationContext navigationContext)

@@ -1,3 +1,4 @@
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using GoogleAnalyticsTracker.Simple;
@@ -66,7 +67,7 @@ namespace ElraVio.Vcp.ViewModels
             NavigationParameters p = new NavigationParameters();
             p.Add("uuid", _appConfigService.LastAvatarUuid);
             p.Add("code", 0);
-            _regionManager.RequestNavigate("ContentRegion", new Uri("AvatarCompleteView", UriKind.Relative), p);
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("AvatarCompleteView", UriKind.Relative), p);
         }
 
         private void GenerateFromExternalFile(string file)
@@ -88,7 +89,7 @@ namespace ElraVio.Vcp.ViewModels
         {
             if (path != null)
             {
-                _regionManager.RequestNavigate("ContentRegion", new Uri(path, UriKind.Relative));
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri(path, UriKind.Relative));
             }
         }
 
@@ -132,7 +133,7 @@ namespace ElraVio.Vcp.ViewModels
             {
                 NavigationParameters p = new NavigationParameters();
                 p.Add("uuid", uuid);
-                _regionManager.RequestNavigate("ContentRegion", new Uri("AvatarGenerationIdleView", UriKind.Relative), p);
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("AvatarGenerationIdleView", UriKind.Relative), p);
             } else
             {
                 GenerateFromFile();
@@ -171,7 +172,7 @@ namespace ElraVio.Vcp.ViewModels
             {
                 NavigationParameters p = new NavigationParameters();
                 p.Add("uuid", uuid);
-                _regionManager.RequestNavigate("ContentRegion", new Uri("AvatarGenerationIdleView", UriKind.Relative), p);
+                _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri("AvatarGenerationIdleView", UriKind.Relative), p);
             } else
             {
                 GenerateFromFile();

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
+using ElraVio.Vcp.Config;
 using ElraVio.Vcp.Events;
 using ElraVio.Vcp.Services;
 using Prism.Commands;
@@ -38,7 +39,7 @@ namespace ElraVio.Vcp.ViewModels
 
         private void BackToPreviousScreen()
         {
-            _regionManager.RequestNavigate("ContentRegion", new Uri(nameof(Views.StartScreenView), UriKind.Relative));
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion, new Uri(nameof(Views.StartScreenView), UriKind.Relative));
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
@@ -75,7 +76,7 @@ namespace ElraVio.Vcp.ViewModels
                                               "Capture Image",
                                               $"W = {img.Width}, H = {img.Height}");
             var file = _fs.SaveCameraCapture(img);
-            _regionManager.RequestNavigate("ContentRegion",
+            _regionManager.RequestNavigate(Constants.Navigation.ContentRegion,
                                            new Uri(nameof(Views.ConfirmImageView), UriKind.Relative));
             _ea.GetEvent<ImageCapturedEvent>().Publish(file);
         }
