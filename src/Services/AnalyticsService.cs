@@ -70,17 +70,17 @@ namespace ElraVio.Vcp.Services
 
         public void EndSession()
         {
-            var i = new GoogleAnalyticsTracker.Core.TrackerParameters.EventTracking();
-            i.SessionControl = SessionControl.End;
+            var eventTracking = new GoogleAnalyticsTracker.Core.TrackerParameters.EventTracking();
+            eventTracking.SessionControl = SessionControl.End;
             Task.Run(async () => {
-                await tracker.TrackAsync(i);
+                await tracker.TrackAsync(eventTracking);
             }).Wait(5000); //Let's finish sending data
         }
         public async Task StartSession()
         {
-            var x = new GoogleAnalyticsTracker.Core.TrackerParameters.EventTracking();
-            x.SessionControl = SessionControl.Start;
-            await tracker.TrackAsync(x);
+            var eventTracking = new GoogleAnalyticsTracker.Core.TrackerParameters.EventTracking();
+            eventTracking.SessionControl = SessionControl.Start;
+            await tracker.TrackAsync(eventTracking);
         }
 
         public AnalyticsService(IAppConfigService appConfigService, IEventAggregator eventAggregator)

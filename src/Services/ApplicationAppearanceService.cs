@@ -180,7 +180,7 @@ namespace ElraVio.Vcp.Services
             _notifyIcon.DoubleClick += delegate (object s, EventArgs args) { ShowMainWindow(); };
             _notifyIcon.Icon = Properties.Resources.RemoteFaceIconBold;
             _notifyIcon.Visible = true;
-            _notifyIcon.BalloonTipClosed += BaloonTipClosed;
+            _notifyIcon.BalloonTipClosed += BalloonTipClosed;
             _notifyIcon.MouseClick += NotifyLeftClick;
             CreateContextMenu();
             _isInitialized = true;
@@ -225,18 +225,17 @@ namespace ElraVio.Vcp.Services
             pipeEventsListener.Stop();
             _isExit = true;
             ClearNotifyIcon();
-            foreach (var window in System.Windows.Application.Current.Windows)
+            foreach (Window window in System.Windows.Application.Current.Windows)
             {
                 if (window != MainWindow)
                 {
-                    Window _window = window as Window;
-                    _window.Close();
+                    window.Close();
                 }
             }
             MainWindow.Close();
         }
 
-        private void BaloonTipClosed(object sender, EventArgs e)
+        private void BalloonTipClosed(object sender, EventArgs e)
         {
         }
     }

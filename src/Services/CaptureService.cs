@@ -102,9 +102,9 @@ namespace ElraVio.Vcp.Services
 				var maxExtent = 0;
 				var maxExtentBitCount = 0;
                 IBaseFilter sourceFilter = null;
-                var dsDevice = new FilterGraph();
+                var graph = new FilterGraph();
 
-                IFilterGraph2 filterGraph = (IFilterGraph2)dsDevice;
+                IFilterGraph2 filterGraph = (IFilterGraph2)graph;
                 filterGraph.AddSourceFilterForMoniker(vidDev.Mon, null, vidDev.Name, out sourceFilter);
 
                 //get pin
@@ -119,8 +119,7 @@ namespace ElraVio.Vcp.Services
 
                 CapturePin.EnumMediaTypes(out var mediaTypeEnum);
                 AMMediaType[] mediaTypes = new AMMediaType[1];
-                var none = IntPtr.Zero;
-                mediaTypeEnum.Next(1, mediaTypes, none);
+                mediaTypeEnum.Next(1, mediaTypes, IntPtr.Zero);
 
                 while (mediaTypes[0] != null)
                 {
@@ -140,7 +139,7 @@ namespace ElraVio.Vcp.Services
 							    maxExtent = Math.Max(v.BmiHeader.Width, v.BmiHeader.Height);
 						    }
                     }
-                    mediaTypeEnum.Next(1, mediaTypes, none);
+                    mediaTypeEnum.Next(1, mediaTypes, IntPtr.Zero);
                 }
 
                 return resolutions;
@@ -167,8 +166,7 @@ namespace ElraVio.Vcp.Services
             RenderTargetBitmap resizedImage = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Pbgra32);
             resizedImage.Render(drawingVisual);
 
-		    var result = BitmapFrame.Create(resizedImage);
-			return result;
+			return BitmapFrame.Create(resizedImage);
 		}
 
 		public int GetVideoInputDevicesNumber()

@@ -394,8 +394,8 @@ namespace ElraVio.Vcp.Services
             {
                 return false;
             }
-            var cloudFiles = GetAvatarFiles(uuid, user);
-            return File.Exists(cloudFiles.ModelMesh) && File.Exists(cloudFiles.ModelTexture);
+            var avatarFiles = GetAvatarFiles(uuid, user);
+            return File.Exists(avatarFiles.ModelMesh) && File.Exists(avatarFiles.ModelTexture);
         }
 
         /// <summary>
@@ -411,13 +411,13 @@ namespace ElraVio.Vcp.Services
                 return null;
             }
 
-            var cloudFiles = GetAvatarFiles(uuid, user);
-            if (!File.Exists(cloudFiles.ModelInfo))
+            var avatarFiles = GetAvatarFiles(uuid, user);
+            if (!File.Exists(avatarFiles.ModelInfo))
             {
                 return null;
             }
 
-            var jsonData = File.ReadAllText(cloudFiles.ModelInfo);
+            var jsonData = File.ReadAllText(avatarFiles.ModelInfo);
             var parsedJson = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonData);
 
 			var avatarVer = parsedJson["avatar_version"];
@@ -485,16 +485,14 @@ namespace ElraVio.Vcp.Services
             BitmapImage bitmap = null;
             if (path != null)
             {
-                var bitmap1 = new BitmapImage();
+                bitmap = new BitmapImage();
                 using (var stream = File.OpenRead(path))
                 {
-                    bitmap1.BeginInit();
-                    bitmap1.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmap1.StreamSource = stream;
-                    bitmap1.EndInit();
+                    bitmap.BeginInit();
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.StreamSource = stream;
+                    bitmap.EndInit();
                 }
-
-                bitmap = bitmap1;
             }
 
             return bitmap;

@@ -13,8 +13,8 @@ namespace ElraVio.Vcp.Services
         private string _dirLogs;
         public LoggerService() {
 
-            string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            _dirLogs = Path.Combine(localAppData, "pelvatra", Resources.AppName, "logs");
+            string commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            _dirLogs = Path.Combine(commonAppData, "pelvatra", Resources.AppName, "logs");
 
             if (!Directory.Exists(_dirLogs))
             {

@@ -33,12 +33,11 @@ namespace ElraVio.Vcp.Services
        
         public Settings GenerateDefault()
         {
-            var dummy = new Settings()
+            return new Settings()
             {
                 camera_name = _cameraPluginService.GetDevices(DeviceType.WebCams).FirstOrDefault(),
                 microphone_name = _cameraPluginService.GetDevices(DeviceType.Microphones).FirstOrDefault()
             };
-            return dummy;
         }
 
         public Settings LoadSettings()

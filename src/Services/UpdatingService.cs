@@ -247,9 +247,9 @@ namespace ElraVio.Vcp.Services
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 |
                                                        SecurityProtocolType.Tls12;
                 currentVersion = new Version(_appConfigService.AppVersion);
-                var webClient = _networkService.GetNewHttpClient(false);
+                var httpClient = _networkService.GetNewHttpClient(false);
 
-                var versionInfo = await webClient.GetStringAsync($"{updateServer}{versionFile}");
+                var versionInfo = await httpClient.GetStringAsync($"{updateServer}{versionFile}");
 
                 _logger.Logger.Info("CheckForUpdates: got version info: {0}", versionInfo);
 
