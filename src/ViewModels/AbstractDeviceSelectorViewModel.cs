@@ -96,13 +96,13 @@ namespace ElraVio.Vcp.ViewModels {
 
         public virtual void ReadSettings(Settings settings)
         {
-            int id = Cameras.IndexOf(settings.camera_name);
-            int id2 = Microphones.IndexOf(settings.microphone_name);
-            if (id >= 0) {
-                SelectedCamIndex = id;
+            int camIdx = Cameras.IndexOf(settings.camera_name);
+            int micIdx = Microphones.IndexOf(settings.microphone_name);
+            if (camIdx >= 0) {
+                SelectedCamIndex = camIdx;
             }
-            if(id2 >= 0) {
-                SelectedMicIndex = id2;
+            if(micIdx >= 0) {
+                SelectedMicIndex = micIdx;
             }
         }
 

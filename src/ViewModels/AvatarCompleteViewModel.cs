@@ -24,7 +24,7 @@ namespace ElraVio.Vcp.ViewModels {
 
         public string PathToImage;
         public string PathToPreview;
-        private BitmapImage _backgroundImage;
+        private BitmapImage _previewImage;
 
         public ModelBackground()
         {
@@ -33,14 +33,14 @@ namespace ElraVio.Vcp.ViewModels {
             PreviewImage = null;
         }
 
-        public ModelBackground( string v , BitmapImage bi ) {
-            PathToImage = v;
-            PreviewImage = bi;
+        public ModelBackground( string pathToImage , BitmapImage previewImage ) {
+            PathToImage = pathToImage;
+            PreviewImage = previewImage;
         }
         public BitmapImage PreviewImage {
-            get => _backgroundImage;
+            get => _previewImage;
             set {
-                _backgroundImage = value;
+                _previewImage = value;
                 RaisePropertyChanged(nameof(PreviewImage));
             }
         }

@@ -50,10 +50,10 @@ namespace ElraVio.Vcp.ViewModels
             _ea.GetEvent<Events.AvatarGeneratedEvent>().Subscribe(GenerationDoneEventHandler , ThreadOption.UIThread);
         }
 
-        private void GenerationDoneEventHandler(Events.AvatarGenerationStatus obj) {
+        private void GenerationDoneEventHandler(Events.AvatarGenerationStatus status) {
             NavigationParameters param = new NavigationParameters();
-            param.Add("uuid", obj.uuid);
-	        param.Add("code", obj.code);
+            param.Add("uuid", status.uuid);
+	        param.Add("code", status.code);
             param.Add("title", "Your avatar is ready!");
             _regionManager.RequestNavigate(Constants.Navigation.ContentRegion , new Uri("AvatarCompleteView" , UriKind.Relative),  param);
         }
@@ -133,9 +133,9 @@ namespace ElraVio.Vcp.ViewModels
             
         }
         
-        private async Task GenerationDone(Task<ElraVio.Vcp.Events.AvatarGenerationStatus> obj)
+        private async Task GenerationDone(Task<ElraVio.Vcp.Events.AvatarGenerationStatus> finishedTask)
         {
-            int code = obj.Result.code;
+            int code = finishedTask.Result.code;
             if (code != 0) {
                 Application.Current.Dispatcher.Invoke(() => {
                     HandleBadCode(code);
@@ -146,7 +146,7 @@ namespace ElraVio.Vcp.ViewModels
 
             var status = new Events.AvatarGenerationStatus {
                 code = code,
-                uuid = obj.Result.uuid
+                uuid = finishedTask.Result.uuid
             };
             _appConfigService.LastAvatarUuid = status.uuid;
             _logger.Logger.Info("Generation done. uuid = {uuid} Code = {code}", status.uuid, code);
@@ -158,7 +158,7 @@ namespace ElraVio.Vcp.ViewModels
 
             await Task.Run(() =>
             {
-                _backgroundService.GenerateAllPreviews(obj.Result.uuid);
+                _backgroundService.GenerateAllPreviews(finishedTask.Result.uuid);
 
             });
 

@@ -135,7 +135,7 @@ namespace ElraVio.Vcp.ViewModels
 
                 // send polling request to server
                 _logger.Logger.Trace("Polling selfie status...");
-                await _networkService.PollSelfieDetails(qrData.SelfieDetailsUrl, cancellationToken, () => { { } });
+                await _networkService.PollSelfieDetails(qrData.SelfieDetailsUrl, cancellationToken, () => { });
 
                 QrStatusMessage = QR_SELFIE_PAGE_VISITED;
 

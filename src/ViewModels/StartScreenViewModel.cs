@@ -115,9 +115,9 @@ namespace ElraVio.Vcp.ViewModels
                 {
                     // show dialog
                     string displayErrorMessage = "This photo is too low resolution. You can get a better avatar by generating a higher quality photo (recommended resolution at least 1000x1000).";
-                    string button1 = "Use this photo";
-                    string button2 = "Pick a diferent photo";
-                    _dialogService.ShowDialog("OptionSelectionDialog", new DialogParameters("message=" + displayErrorMessage + "&no=" + button2 + "&yes=" + button1), r =>
+                    string yesAnswer = "Use this photo";
+                    string noAnswer = "Pick a diferent photo";
+                    _dialogService.ShowDialog("OptionSelectionDialog", new DialogParameters("message=" + displayErrorMessage + "&no=" + noAnswer + "&yes=" + yesAnswer), r =>
                     {
                         if (r.Result == ButtonResult.OK) {
                             generate = true;
@@ -154,9 +154,9 @@ namespace ElraVio.Vcp.ViewModels
                 {
                     // show dialog
                     string displayErrorMessage = "This photo is too low resolution. You can get a better avatar by generating a higher quality photo (recommended resolution at least 1000x1000).";
-                    string button1 = "Use this photo";
-                    string button2 = "Pick a diferent photo";
-                    _dialogService.ShowDialog("OptionSelectionDialog", new DialogParameters("message=" + displayErrorMessage + "&no=" + button2 + "&yes=" + button1), r =>
+                    string yesAnswer = "Use this photo";
+                    string noAnswer = "Pick a diferent photo";
+                    _dialogService.ShowDialog("OptionSelectionDialog", new DialogParameters("message=" + displayErrorMessage + "&no=" + noAnswer + "&yes=" + yesAnswer), r =>
                     {
                         if (r.Result == ButtonResult.OK) { 
                             generate = true;

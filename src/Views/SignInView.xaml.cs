@@ -80,8 +80,7 @@ namespace ElraVio.Vcp.Views
 
 		private void pwdTextbox_PasswordChanged(object sender, RoutedEventArgs e)
 		{
-			var length = pwdTextbox.Password.Length;
-			(this.DataContext as SignInViewModel).PwdLength = length;
+			(this.DataContext as SignInViewModel).PwdLength = pwdTextbox.Password.Length;
 		}
 
 		public void OnNavigatedTo(NavigationContext navigationContext)

@@ -94,8 +94,7 @@ namespace ElraVio.Vcp.ViewModels.Dialogs
             {
                 if (value.Length > MAX_USER_EMAIL_DISPLAY_LENGTH)
                 {
-                    var user = $"{value.Substring(0, MAX_USER_EMAIL_DISPLAY_LENGTH)}...";
-                    _user = user;
+                    _user = $"{value.Substring(0, MAX_USER_EMAIL_DISPLAY_LENGTH)}...";
                 }
                 else
                 {

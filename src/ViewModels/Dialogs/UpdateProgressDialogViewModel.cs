@@ -132,14 +132,10 @@ namespace ElraVio.Vcp.ViewModels.Dialogs
                 _updatingService.CancelDownloading();
             } else if (_currentDialogState == DialogState.FAILED || _currentDialogState == DialogState.CANCELED )
             {
-                ButtonResult result = new ButtonResult();
-                result = ButtonResult.Cancel;
-                RequestClose?.Invoke(new DialogResult(result));
+                RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
             } else if (_currentDialogState == DialogState.SUCCESS)
             {
-                ButtonResult result = new ButtonResult();
-                result = ButtonResult.OK;
-                RequestClose?.Invoke(new DialogResult(result));
+                RequestClose?.Invoke(new DialogResult(ButtonResult.OK));
                 if (_updatingService.TryUpdateApp())
                 {
                     _applicationAppearanceService.ClearNotifyIcon();
@@ -181,14 +177,14 @@ namespace ElraVio.Vcp.ViewModels.Dialogs
             }
         }
 
-        private void UpdatesDownloadingProgressChanged(int obj)
+        private void UpdatesDownloadingProgressChanged(int progress)
         {   
-            ProgressText = $"{obj}%";
+            ProgressText = $"{progress}%";
         }
 
-        private void UpdatesDownloadingComplete(bool successs)
+        private void UpdatesDownloadingComplete(bool success)
         {
-            if (!successs)
+            if (!success)
             {
                 if (_currentDialogState == DialogState.CANCELLING)
                 {

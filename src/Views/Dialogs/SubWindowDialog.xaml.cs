@@ -21,7 +21,7 @@ namespace ElraVio.Vcp.Views.Dialogs
 		private Window _mainWindow;
 		private bool _isClosing;
 
-		private bool _isDilogOpening;
+		private bool _isDialogOpening;
 		
 		#region Readonly Fields
 
@@ -75,7 +75,7 @@ namespace ElraVio.Vcp.Views.Dialogs
 
 		private void WindowDeactivated(object sender, System.EventArgs e)
 		{
-			if (!_isClosing && !_isDilogOpening)
+			if (!_isClosing && !_isDialogOpening)
 			{
 				_window.Close();
 			}
@@ -96,14 +96,14 @@ namespace ElraVio.Vcp.Views.Dialogs
 
 		private void SettingsClick(object sender, MouseButtonEventArgs e)
 		{
-			_isDilogOpening = true;
+			_isDialogOpening = true;
 			var p = e.GetPosition(_mainWindow);
 			// Adjust popup position
 			var topOffset = p.Y - Constants.SettingsDialog.Margin;
 			var leftOffset = p.X - Constants.SettingsDialog.Margin;
 
 			_dialogService.Show("SettingsDialog",
-				new DialogParameters($"top={topOffset}&left={leftOffset}"), r => { _isDilogOpening = false; });
+				new DialogParameters($"top={topOffset}&left={leftOffset}"), r => { _isDialogOpening = false; });
 		}
 
 		private void CloseClick(object sender, MouseButtonEventArgs e)
