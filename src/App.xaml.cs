@@ -51,6 +51,7 @@ namespace ElraVio.Vcp
                 {
                     Console.WriteLine($"Usage: {AppDetailsService.ProductExecutableName}.exe [-silent]");
                     Current.Shutdown();
+                    return;
                 }
             }
             

@@ -48,7 +48,7 @@ namespace ElraVio.Vcp.Services
             utfString = utfString.Trim('\0');
 
             var names = new List<string>();
-            names.AddRange(utfString.Split(';'));
+            names.AddRange(utfString.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 
             return names;
         }

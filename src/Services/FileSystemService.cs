@@ -25,7 +25,7 @@ namespace ElraVio.Vcp.Services
 {
     public class FileSystemService : IFileSystemService
     {
-	    private const string fsSearchPattern = "Image Files (*.PNG;*.BMP;*.JPG;*.GIF;*.WEBM;*.HEIC)|*.PNG;*.BMP;*.JPG;*.GIF;*.WEBM;*.HEIC|All files (*.*)|*.*";
+	    private const string fsSearchPattern = "Image Files (*.PNG;*.BMP;*.JPG;*.GIF;*.WEBP;*.HEIC)|*.PNG;*.BMP;*.JPG;*.GIF;*.WEBP;*.HEIC|All files (*.*)|*.*";
         private readonly ILoggerService _logger;
         private readonly IDialogService _dialogService;
         private string _userName;
@@ -251,9 +251,11 @@ namespace ElraVio.Vcp.Services
                 encoder.Frames.Add(BitmapFrame.Create(img as BitmapSource));
                 encoder.Save(memory);
 
-                var finalBitmap = new Bitmap(memory);
-                finalBitmap.RotateFlip(RotateFlipType.RotateNoneFlipX);
-                finalBitmap.Save(path);
+                using (var finalBitmap = new Bitmap(memory))
+                {
+                    finalBitmap.RotateFlip(RotateFlipType.RotateNoneFlipX);
+                    finalBitmap.Save(path);
+                }
             }
 
             return uuid;
@@ -461,7 +463,7 @@ namespace ElraVio.Vcp.Services
 
             _logger.Logger.Info("Save camera capture: {uuid} {filepath}", uuid, path);
 
-            var rtb = new RenderTargetBitmap((int)img.Source.Width, (int)img.Source.Height, 100, 100, PixelFormats.Default);
+            var rtb = new RenderTargetBitmap((int)img.Source.Width, (int)img.Source.Height, 96, 96, PixelFormats.Default);
             rtb.Render(img);
             
             JpegBitmapEncoder encoder = new JpegBitmapEncoder();

@@ -13,8 +13,9 @@ namespace ElraVio.Vcp.Services
         public List<String> GetMicrophones()
         {
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SoundDevice");
-            foreach (ManagementObject device in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SoundDevice"))
+            using (ManagementObjectCollection devices = searcher.Get())
+            foreach (ManagementObject device in devices)
             {
                 foreach (PropertyData property in device.Properties)
                 {

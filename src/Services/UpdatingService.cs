@@ -74,7 +74,7 @@ namespace ElraVio.Vcp.Services
         /// </summary>
         private void StartTimer()
         {
-            HandleTimerEvent(UpdatingCheckModeEnum.Auto);
+            TimerTask = HandleTimerEvent(UpdatingCheckModeEnum.Auto);
 
             dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += TimerTickHandler;

@@ -51,6 +51,7 @@ namespace ElraVio.Vcp.Utils
         public void Stop()
         {
             cancellationTokenSource.Cancel();
+            serverStream.Dispose();
         }
 
         /// <summary>

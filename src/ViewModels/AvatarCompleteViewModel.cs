@@ -200,7 +200,7 @@ namespace ElraVio.Vcp.ViewModels {
                 }
             }
 
-            SelectedBackgroundIdx = rnd.Next( 0, ModelBackgrounds.Count -1);
+            SelectedBackgroundIdx = rnd.Next( 0, ModelBackgrounds.Count);
 
         }
 

@@ -6,6 +6,7 @@ using Prism.Mvvm;
 using Prism.Regions;
 using System;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using ElraVio.Vcp.Events;
 using Prism.Services.Dialogs;
 
@@ -51,7 +52,7 @@ namespace ElraVio.Vcp.ViewModels
         {
 
             bool proceed = true;
-            if (_image.Width < MinSizeOfImage || _image.Height < MinSizeOfImage)
+            if (((BitmapSource)_image).PixelWidth < MinSizeOfImage || ((BitmapSource)_image).PixelHeight < MinSizeOfImage)
             {
                 string message = "This photo is too low resolution. You can get a better avatar by generating a higher quality photo with a smartphone (recommended resolution at least 1000x1000).";
                 string yesAnswer = "Use this photo";

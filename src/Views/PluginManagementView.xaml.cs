@@ -67,7 +67,7 @@ namespace ElraVio.Vcp.Views
                 RunClick(sender, e);
             }
 
-            _animationStarted = !_animationStarted;
+            _animationStarted = AvatarCamPreview.Visibility == Visibility.Visible;
         }
 
         private void RunClick(object sender, RoutedEventArgs e)

@@ -210,7 +210,8 @@ namespace ElraVio.Vcp.ViewModels.Dialogs
 
         public void OnDialogClosed()
         {
-            
+            _updatingService.DownloadingComplete -= UpdatesDownloadingComplete;
+            _updatingService.DownloadingProgressChanged -= UpdatesDownloadingProgressChanged;
         }
 
         public void OnDialogOpened(IDialogParameters parameters)

@@ -52,6 +52,7 @@ namespace ElraVio.Vcp.Views.Dialogs
 
 			_mainWindow = Application.Current.MainWindow;
 			_mainWindow.Closed += MainWindowClosed;
+			_window.Closed += (s, args) => _mainWindow.Closed -= MainWindowClosed;
 			
 			_window.Top = _mainWindow.Top + _vm.TopOffset + Constants.SettingsDialog.Margin;
 			_window.Left = _mainWindow.Left + _vm.LeftOffset + Constants.SettingsDialog.Margin;

@@ -17,7 +17,7 @@ namespace ElraVio.Vcp.Views
         private readonly ILoggerService _logger;
         private Brush dndIconColor;
        
-        private List<string> allowedExtensions = new List<string>{".PNG", ".JPG", ".BMP", ".JPEG", ".HEIC", ".WEBM"};
+        private List<string> allowedExtensions = new List<string>{".PNG", ".JPG", ".BMP", ".JPEG", ".HEIC", ".WEBP"};
         public DragAndDropImageView(ILoggerService logger)
         {
             _logger = logger;
